@@ -1,0 +1,10 @@
+using System;
+
+namespace Daldevel.Wayk.Native
+{
+    [Flags]
+    public enum LicoriceFlags
+    {
+        None = 0,
+    }
+}

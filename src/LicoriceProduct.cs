@@ -1,0 +1,7 @@
+namespace Daldevel.Wayk.Native
+{
+    public enum LicoriceProduct
+    {
+        None = 0,
+    }
+}

@@ -1,0 +1,7 @@
+namespace Daldevel.Wayk.Native
+{
+    public enum LicoriceType
+    {
+        None = 0,
+    }
+}
