@@ -140,8 +140,7 @@ namespace Daldevel.Wayk.Net
         }
 
         /// <summary>
-        /// No callback is registered here for "OnResumeReq", so FileTransferOnResumeReq is only
-        /// held, never handed to the engine.
+        /// Hands each held delegate to the engine under its callback name.
         /// </summary>
         void SetCallbacks()
         {
@@ -151,6 +150,7 @@ namespace Daldevel.Wayk.Net
             SetCallback("OnCancelReq", fileTransferOnCancelReq);
             SetCallback("OnAbort", fileTransferOnAbort);
             SetCallback("OnResumeRsp", fileTransferOnResumeRsp);
+            SetCallback("OnResumeReq", fileTransferOnResumeReq);
             SetCallback("OnRetryRsp", fileTransferOnRetryRsp);
             SetCallback("OnSuspendRsp", fileTransferOnSuspenRsp);
         }
@@ -163,6 +163,7 @@ namespace Daldevel.Wayk.Net
             RemoveCallback("OnCancelReq");
             RemoveCallback("OnAbort");
             RemoveCallback("OnResumeRsp");
+            RemoveCallback("OnResumeReq");
             RemoveCallback("OnRetryRsp");
             RemoveCallback("OnSuspendRsp");
         }

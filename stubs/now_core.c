@@ -268,6 +268,9 @@ void* Peer_Open(NowSession* session, const char* name)
 	pthread_mutex_lock(&now_lock);
 	if (!strcmp(name, "Pfp"))
 		object = &session->pfp;
+	else if (!strcmp(name, "FileTransfer"))
+		object = session->fileTransfer ? session->fileTransfer
+		                               : (session->fileTransfer = now_file_transfer_new());
 	pthread_mutex_unlock(&now_lock);
 	return object;
 }

@@ -35,4 +35,7 @@ static class Peer
 
     [DllImport(LibName)]
     public static extern IntPtr Peer_GetFriendlyText(IntPtr pfp);
+
+    [DllImport(LibName)]
+    public static extern int Peer_FileTransferRequest(IntPtr channel, ushort sessionId, string request);
 }
