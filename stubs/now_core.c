@@ -268,6 +268,8 @@ void* Peer_Open(NowSession* session, const char* name)
 	pthread_mutex_lock(&now_lock);
 	if (!strcmp(name, "Pfp"))
 		object = &session->pfp;
+	else if (!strcmp(name, "Clipboard"))
+		object = session->clipboard ? session->clipboard : (session->clipboard = now_clipboard_new());
 	else if (!strcmp(name, "FileTransfer"))
 		object = session->fileTransfer ? session->fileTransfer
 		                               : (session->fileTransfer = now_file_transfer_new());

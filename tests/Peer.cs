@@ -38,4 +38,10 @@ static class Peer
 
     [DllImport(LibName)]
     public static extern int Peer_FileTransferRequest(IntPtr channel, ushort sessionId, string request);
+
+    [DllImport(LibName)]
+    public static extern int Peer_ClipboardCopy(IntPtr channel, string formatName, byte[] data, uint size);
+
+    [DllImport(LibName)]
+    public static extern int Peer_ClipboardPaste(IntPtr channel, string formatName, byte[] buffer, uint size);
 }
