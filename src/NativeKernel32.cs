@@ -39,7 +39,7 @@ namespace Daldevel.Wayk.Net
         [DllImport(LibName, EntryPoint = "GlobalUnlock")]
         public static extern bool GlobalUnlock(IntPtr hMem);
 
-        [DllImport(LibName, EntryPoint = "CopyMemory")]
+        [DllImport(LibName, EntryPoint = "RtlMoveMemory")]
         public static extern void CopyMemory(IntPtr dest, IntPtr src, uint count);
 
         [DllImport(LibName, EntryPoint = "GlobalAlloc")]

@@ -69,6 +69,9 @@ void CopyMemory(void* dest, const void* src, uint32_t count)
 	memmove(dest, src, count);
 }
 
+/* Windows' kernel32 exports the copy as RtlMoveMemory; CopyMemory is a header macro. */
+void RtlMoveMemory(void* dest, const void* src, uint32_t count) __attribute__((alias("CopyMemory")));
+
 void* GetModuleHandle(const char* name)
 {
 	return dlopen(name, name ? RTLD_LAZY | RTLD_NOLOAD : RTLD_LAZY);
