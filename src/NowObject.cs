@@ -57,11 +57,15 @@ namespace Daldevel.Wayk.Net
         }
 
         /// <summary>
-        /// The conversion back to IntPtr makes Remove use the Context key.
+        /// The conversion back to IntPtr makes Remove use the Context key. Only the registered
+        /// wrapper removes the entry.
         /// </summary>
         public virtual void Dispose()
         {
-            contexts.Remove(this);
+            if (ReferenceEquals(GetObject(this), this))
+            {
+                contexts.Remove(this);
+            }
         }
     }
 }
