@@ -33,6 +33,7 @@ namespace Daldevel.Wayk.Net
 
         public void Free()
         {
+            Dispose();
             NativeNow.NowInput_Free(this);
         }
 

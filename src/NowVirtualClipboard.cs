@@ -132,6 +132,7 @@ namespace Daldevel.Wayk.Net
 
         public void Free()
         {
+            Dispose();
             NativeNow.NowVirtualClipboard_Free(this);
         }
     }
