@@ -342,6 +342,11 @@ namespace Daldevel.Wayk.Net
             }
             else
             {
+                if (hRenderData != IntPtr.Zero)
+                {
+                    NativeKernel32.GlobalFree(hRenderData);
+                }
+
                 hRenderData = IntPtr.Zero;
             }
 
