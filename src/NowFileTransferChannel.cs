@@ -28,11 +28,7 @@ namespace Daldevel.Wayk.Net
         readonly fnFileTransferOnResumeRsp fileTransferOnResumeRsp = FileTransferOnResumeRsp;
         readonly fnFileTransferOnResumeReq fileTransferOnResumeReq = FileTransferOnResumeReq;
         readonly fnFileTransferOnRetryRsp fileTransferOnRetryRsp = FileTransferOnRetryRsp;
-        /// <summary>
-        /// This delegate is registered under "OnSuspendRsp" in SetCallbacks, whatever the field's
-        /// spelling.
-        /// </summary>
-        readonly fnFileTransferOnSuspendRsp fileTransferOnSuspenRsp = FileTransferOnSuspendRsp;
+        readonly fnFileTransferOnSuspendRsp fileTransferOnSuspendRsp = FileTransferOnSuspendRsp;
 
         public NowFileTransferChannel(IntPtr context) : base(context)
         {
@@ -152,7 +148,7 @@ namespace Daldevel.Wayk.Net
             SetCallback("OnResumeRsp", fileTransferOnResumeRsp);
             SetCallback("OnResumeReq", fileTransferOnResumeReq);
             SetCallback("OnRetryRsp", fileTransferOnRetryRsp);
-            SetCallback("OnSuspendRsp", fileTransferOnSuspenRsp);
+            SetCallback("OnSuspendRsp", fileTransferOnSuspendRsp);
         }
 
         void RemoveCallbacks()
