@@ -263,43 +263,43 @@ namespace Daldevel.Wayk.Net
         /// SetCallback registered, which maps back to this channel.
         /// </summary>
         [MonoPInvokeCallback(typeof(fnFileTransferOnAbort))]
-        static int FileTransferOnAbort(IntPtr channel, IntPtr session, IntPtr req)
+        static int FileTransferOnAbort(IntPtr ctx, IntPtr session, IntPtr req)
         {
-            var tie = (NowFileTransferChannel)channel;
-            var msg = (NowFileTransferSession)session;
+            var channel = (NowFileTransferChannel)ctx;
+            var now_session = (NowFileTransferSession)session;
 
-            if (tie is null)
+            if (channel is null)
             {
                 return NowExports.TIE_FALSE;
             }
 
-            if (msg is null)
+            if (now_session is null)
             {
-                msg = new NowFileTransferSession(session);
+                now_session = new NowFileTransferSession(session);
             }
 
-            tie.OnAbort?.Invoke(tie, msg);
+            channel.OnAbort?.Invoke(channel, now_session);
 
             return NowExports.TIE_TRUE;
         }
 
         [MonoPInvokeCallback(typeof(fnFileTransferOnResumeRsp))]
-        static int FileTransferOnResumeRsp(IntPtr channel, IntPtr session, IntPtr rsp)
+        static int FileTransferOnResumeRsp(IntPtr ctx, IntPtr session, IntPtr rsp)
         {
-            var tie = (NowFileTransferChannel)channel;
-            var msg = (NowFileTransferSession)session;
+            var channel = (NowFileTransferChannel)ctx;
+            var now_session = (NowFileTransferSession)session;
 
-            if (tie is null)
+            if (channel is null)
             {
                 return NowExports.TIE_FALSE;
             }
 
-            if (msg is null)
+            if (now_session is null)
             {
-                msg = new NowFileTransferSession(session);
+                now_session = new NowFileTransferSession(session);
             }
 
-            tie.OnResume?.Invoke(tie, msg);
+            channel.OnResume?.Invoke(channel, now_session);
 
             return NowExports.TIE_TRUE;
         }
@@ -308,64 +308,64 @@ namespace Daldevel.Wayk.Net
         /// Raises the same OnResume event as the resume response.
         /// </summary>
         [MonoPInvokeCallback(typeof(fnFileTransferOnResumeReq))]
-        static int FileTransferOnResumeReq(IntPtr channel, IntPtr session, IntPtr req)
+        static int FileTransferOnResumeReq(IntPtr ctx, IntPtr session, IntPtr req)
         {
-            var tie = (NowFileTransferChannel)channel;
-            var msg = (NowFileTransferSession)session;
+            var channel = (NowFileTransferChannel)ctx;
+            var now_session = (NowFileTransferSession)session;
 
-            if (tie is null)
+            if (channel is null)
             {
                 return NowExports.TIE_FALSE;
             }
 
-            if (msg is null)
+            if (now_session is null)
             {
-                msg = new NowFileTransferSession(session);
+                now_session = new NowFileTransferSession(session);
             }
 
-            tie.OnResume?.Invoke(tie, msg);
+            channel.OnResume?.Invoke(channel, now_session);
 
             return NowExports.TIE_TRUE;
         }
 
         [MonoPInvokeCallback(typeof(fnFileTransferOnSuspendRsp))]
-        static int FileTransferOnSuspendRsp(IntPtr channel, IntPtr session, IntPtr req)
+        static int FileTransferOnSuspendRsp(IntPtr ctx, IntPtr session, IntPtr rsp)
         {
-            var tie = (NowFileTransferChannel)channel;
-            var msg = (NowFileTransferSession)session;
+            var channel = (NowFileTransferChannel)ctx;
+            var now_session = (NowFileTransferSession)session;
 
-            if (tie is null)
+            if (channel is null)
             {
                 return NowExports.TIE_FALSE;
             }
 
-            if (msg is null)
+            if (now_session is null)
             {
-                msg = new NowFileTransferSession(session);
+                now_session = new NowFileTransferSession(session);
             }
 
-            tie.OnSuspend?.Invoke(tie, msg);
+            channel.OnSuspend?.Invoke(channel, now_session);
 
             return NowExports.TIE_TRUE;
         }
 
         [MonoPInvokeCallback(typeof(fnFileTransferOnRetryRsp))]
-        static int FileTransferOnRetryRsp(IntPtr channel, IntPtr session, IntPtr req)
+        static int FileTransferOnRetryRsp(IntPtr ctx, IntPtr session, IntPtr rsp)
         {
-            var tie = (NowFileTransferChannel)channel;
-            var msg = (NowFileTransferSession)session;
+            var channel = (NowFileTransferChannel)ctx;
+            var now_session = (NowFileTransferSession)session;
 
-            if (tie is null)
+            if (channel is null)
             {
                 return NowExports.TIE_FALSE;
             }
 
-            if (msg is null)
+            if (now_session is null)
             {
-                msg = new NowFileTransferSession(session);
+                now_session = new NowFileTransferSession(session);
             }
 
-            tie.OnRetry?.Invoke(tie, msg);
+            channel.OnRetry?.Invoke(channel, now_session);
 
             return NowExports.TIE_TRUE;
         }

@@ -4,5 +4,5 @@ using System.Runtime.InteropServices;
 namespace Daldevel.Wayk.Native
 {
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    public delegate int fnFileTransferOnSuspendRsp(IntPtr channel, IntPtr session, IntPtr req);
+    public delegate int fnFileTransferOnSuspendRsp(IntPtr channel, IntPtr session, IntPtr rsp);
 }
