@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Daldevel.Wayk;
 using Daldevel.Wayk.Native;
 
 namespace Daldevel.Wayk.Net
@@ -60,8 +59,6 @@ namespace Daldevel.Wayk.Net
         }
 
         #region Native Callbacks
-
-        // NowClipboard.cs Callbacks
 
         private static int OnRecvFormatDataReq(IntPtr ctx, IntPtr formatdatareq)
         {
