@@ -62,7 +62,7 @@ namespace Daldevel.Wayk.Net
 
         private static int OnRecvFormatDataReq(IntPtr ctx, IntPtr formatdatareq)
         {
-            NowClipboardChannel nowClipboard = (NowClipboardChannel)(NowObject)ctx;
+            NowClipboardChannel nowClipboard = (NowClipboardChannel)ctx;
 
             if (nowClipboard == null)
             {
@@ -82,7 +82,7 @@ namespace Daldevel.Wayk.Net
 
         private static int OnRecvFormatDataRsp(IntPtr ctx, IntPtr formatdatarsp)
         {
-            NowClipboardChannel nowClipboard = (NowClipboardChannel)(NowObject)ctx;
+            NowClipboardChannel nowClipboard = (NowClipboardChannel)ctx;
 
             if (nowClipboard == null)
             {
@@ -100,7 +100,7 @@ namespace Daldevel.Wayk.Net
 
         private static int OnRecvFormatListReq(IntPtr ctx, IntPtr formatlistreq)
         {
-            NowClipboardChannel nowClipboard = (NowClipboardChannel)(NowObject)ctx;
+            NowClipboardChannel nowClipboard = (NowClipboardChannel)ctx;
 
             if (nowClipboard == null)
             {
@@ -492,7 +492,7 @@ namespace Daldevel.Wayk.Net
                         // windowhWnd.
                         NativeUser32.CreateWindowExA(0, wndClass.lpszClassName,
                             new IntPtr(wndNamePtr), 0, 0, 0, 0, 0,
-                            new IntPtr(-3), IntPtr.Zero, hModule, (nint)this);
+                            new IntPtr(-3), IntPtr.Zero, hModule, this);
                     }
                 }
             }
@@ -518,7 +518,7 @@ namespace Daldevel.Wayk.Net
                     ptr = native.lpCreateParams;
 
                     NativeUser32.SetWindowLongPtr(hWnd, -21, ptr);
-                    instance = (NowClipboardChannel)(NowObject)ptr;
+                    instance = (NowClipboardChannel)ptr;
 
                     if (instance != null)
                     {
@@ -533,7 +533,7 @@ namespace Daldevel.Wayk.Net
                     break;
 
                 case NativeUser32.WindowsMessages.WM_CLIPBOARDUPDATE:
-                    instance = (NowClipboardChannel)(NowObject)ptr;
+                    instance = (NowClipboardChannel)ptr;
 
                     // Updates caused by this window's own placeholders are ignored. Lists are sent
                     // only while the control state is 1.
@@ -545,7 +545,7 @@ namespace Daldevel.Wayk.Net
                     break;
 
                 case NativeUser32.WindowsMessages.WM_RENDERFORMAT:
-                    instance = (NowClipboardChannel)(NowObject)ptr;
+                    instance = (NowClipboardChannel)ptr;
 
                     if (instance != null)
                     {
@@ -553,7 +553,7 @@ namespace Daldevel.Wayk.Net
                         // The clipboard is already open for the application asking for the data,
                         // so data is set here without OpenClipboard. Without a mapping, remote id
                         // 0 is requested.
-                        uint local_id = (uint)(int)wParam;
+                        uint local_id = (uint)wParam;
 
                         var mapping = instance.GetFormatMappingByLocalId(local_id);
                         if (mapping != null)
@@ -589,7 +589,7 @@ namespace Daldevel.Wayk.Net
                     break;
 
                 case NativeUser32.WindowsMessages.WM_RENDERALLFORMATS:
-                    instance = (NowClipboardChannel)(NowObject)ptr;
+                    instance = (NowClipboardChannel)ptr;
 
                     if (instance != null)
                     {
@@ -724,7 +724,7 @@ namespace Daldevel.Wayk.Net
                 {
                     var ptr = NativeNow.NowClipboard_GetStandardFormatName(format);
 
-                    int len = ((string)WaykMarshaller.GetUtf8String(ptr)).Length;
+                    int len = WaykMarshaller.GetUtf8String(ptr).Length;
                     if (len > cchMaxCount)
                         len = cchMaxCount;
 
