@@ -186,14 +186,12 @@ namespace Daldevel.Wayk.Net
                 mappings.items = _mappings;
                 mappings.count = formatListReq.formats.count;
 
-                bool _status = false;
-
                 // EmptyClipboard after opening with this window makes the window the owner, which
                 // is what later routes WM_RENDERFORMAT here.
-                _status = NativeUser32.OpenClipboard(windowhWnd);
-                bool _status2 = NativeUser32.EmptyClipboard();
+                bool _open = NativeUser32.OpenClipboard(windowhWnd);
+                bool _emptied = NativeUser32.EmptyClipboard();
 
-                if (_status && _status2)
+                if (_open && _emptied)
                 {
                     for (var i = 0; i < mappings.count; i++)
                     {
@@ -207,7 +205,7 @@ namespace Daldevel.Wayk.Net
                     formatListRsp.flags = 128;
                 }
 
-                if (_status)
+                if (_open)
                 {
                     NativeUser32.CloseClipboard();
                 }
@@ -306,16 +304,13 @@ namespace Daldevel.Wayk.Net
         {
             if (((formatDataRsp.flags & 128) == 0) && (formatDataRsp.formatSize > 0))
             {
-                IntPtr _clipboardPtr = IntPtr.Zero;
-
                 uint _size = formatDataRsp.formatSize;
-                IntPtr _ptr = IntPtr.Zero;
 
                 // Clipboard data must be a global memory handle, so the received bytes are copied
                 // into a new global block.
-                _ptr = NativeKernel32.GlobalAlloc(0x0002, (int)_size);
+                IntPtr _ptr = NativeKernel32.GlobalAlloc(0x0002, (int)_size);
 
-                _clipboardPtr = NativeKernel32.GlobalLock(_ptr);
+                IntPtr _clipboardPtr = NativeKernel32.GlobalLock(_ptr);
 
                 if (_clipboardPtr != IntPtr.Zero)
                 {
@@ -754,16 +749,13 @@ namespace Daldevel.Wayk.Net
         /// <summary>
         /// Returns nCount when window input is pending, otherwise the index of the signaled event.
         /// </summary>
-        private unsafe uint NowClipboard_MsgWaitForMultipleObjects(uint nCount, IntPtr[] events)
+        private uint NowClipboard_MsgWaitForMultipleObjects(uint nCount, IntPtr[] events)
         {
             uint dwMilliseconds = uint.MaxValue;
             NativeUser32.dwWakeMask dwWakeMask = NativeUser32.dwWakeMask.QS_ALLINPUT;
             NativeUser32.dwFlags dwFlags = NativeUser32.dwFlags.MWMO_INPUTAVAILABLE;
 
-            fixed ( void* ptr = events )
-            {
-                return NativeUser32.MsgWaitForMultipleObjectsEx(nCount, events, dwMilliseconds, dwWakeMask, dwFlags);
-            }
+            return NativeUser32.MsgWaitForMultipleObjectsEx(nCount, events, dwMilliseconds, dwWakeMask, dwFlags);
         }
 
         private bool NowClipboard_PeekMessage(ref NativeUser32.tagMSG tagMsg)
